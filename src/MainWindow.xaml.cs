@@ -668,17 +668,17 @@ namespace EventLogger
                             {
                                 if (row[j].GetType() == typeof(string))
                                 {
-                                    // Columns 0 and 1 are written as they are. Column 2 is
-                                    // reformatted when it parses with the default format,
-                                    // otherwise written raw. Column 3 has its newlines replaced.
-                                    // From column 4 on, every '.' and ',' becomes the decimal
-                                    // separator, so "12.5" is written as "12,5" when the separator
-                                    // is a comma.
+                                    // Columns 0 and 1 are written as they are. Column 3, the
+                                    // time, is reformatted when it parses with the default format,
+                                    // otherwise written raw. Column 4, the event text, has its
+                                    // newlines replaced. In the other columns every '.' and ','
+                                    // becomes the decimal separator, so "12.5" is written as "12,5"
+                                    // when the separator is a comma.
                                     if (j <= 1)
                                     {
                                         sbResult.Append(row[j].ToString() + excelData.DataSeparator());                                        
                                     }
-                                    else if (j == 2)
+                                    else if (j == 3)
                                     {
                                         string strTime = row[j].ToString();
                                         
@@ -688,7 +688,7 @@ namespace EventLogger
                                         }
                                         else sbResult.Append(row[j].ToString() + excelData.DataSeparator());                                        
                                     }
-                                    else if (j == 3)
+                                    else if (j == 4)
                                     {
                                         sbResult.Append(row[j].ToString().Replace(Environment.NewLine, " ") + excelData.DataSeparator());                                        
                                     }
@@ -1782,15 +1782,15 @@ namespace EventLogger
         }
 
         /// <summary>
-        /// Sorts the view on the hidden TimeStamp column: descending by default, ascending when
+        /// Sorts the view on the hidden TimeStamp column: ascending by default, descending when
         /// ReverseSorting is set. Only the view is sorted; the DataTable's row order stays as it
         /// is.
         /// </summary>
         private void SortByTime()
         {
             dgTable.Items.SortDescriptions.Clear();
-            if (ldData.eventLoggerSettings.ReverseSorting) dgTable.Items.SortDescriptions.Add(new SortDescription("TimeStamp", ListSortDirection.Ascending));
-            else dgTable.Items.SortDescriptions.Add(new SortDescription("TimeStamp", ListSortDirection.Descending));
+            if (ldData.eventLoggerSettings.ReverseSorting) dgTable.Items.SortDescriptions.Add(new SortDescription("TimeStamp", ListSortDirection.Descending));
+            else dgTable.Items.SortDescriptions.Add(new SortDescription("TimeStamp", ListSortDirection.Ascending));
             dgTable.Items.Refresh();
         }
 
