@@ -69,7 +69,7 @@ namespace EventLogger
         /// </summary>
         private void btnTabTitleDefault_Click(object sender, RoutedEventArgs e)
         {
-            tbWindowTitle.Text = dictionary.Translate("WindowTitleWellboreView");
+            tbWindowTitle.Text = dictionary.Translate("DMSButtonEventLogger");
             cbShowTitle.IsChecked = MyGlobals.defaultShowTitle;
         }
         private void TabWindowApply()
