@@ -347,22 +347,22 @@ namespace EventLogger
             }
 
             // With a settings file from the caller, its channel list is first pointed at the
-            // resolved server and job identifier. ReadDatabases then rebuilds databases and resets
-            // both indices by reference, and channel names are translated. This branch indexes
-            // databases[currentDbIndex] directly, so it relies on selectedJob having resolved
-            // above.
+            // resolved server and job identifier, when selectedJob resolved above. ReadDatabases
+            // then rebuilds databases and resets both indices by reference, and channel names are
+            // translated. When no job is resolved the window closes, as SetupChannels does.
             if (!string.IsNullOrEmpty(currentSettingsFilepath))
             {
                 ldData = Serialization.DeserializeObject<LDData>(currentSettingsFilepath);
 
                 if (ldData.channelList.Count > 0)
                 {
-                    DB.RenameServerAndJobIdInChannelList(ldData.channelList, databases[currentDbIndex].ip, mainData.SQLServerName, databases[currentDbIndex].jobList[currentJobIndex].identifier);
+                    if (currentDbIndex != -1) DB.RenameServerAndJobIdInChannelList(ldData.channelList, databases[currentDbIndex].ip, mainData.SQLServerName, databases[currentDbIndex].jobList[currentJobIndex].identifier);
 
                     databases = DB.ReadDatabases(ldData.channelList, mainData, null, dictionary, ref currentDbIndex, ref currentJobIndex);
 
                     DB.RenameChannelAcordingLanguage(ldData.channelList, databases, mainData, dictionary);
                 }
+                if (currentDbIndex == -1 || currentJobIndex == -1) { Close(); return; }
 
                 // Stored window placement is restored only when the caller supplies a settings
                 // file.
@@ -488,9 +488,9 @@ namespace EventLogger
             np.Listen(namedPipe, maxNumberOfServerInstances);
         }
         /// <summary>
-        /// Close goes through Dispatcher.Invoke, so it runs on the UI thread. A job-identifier
-        /// message carries the new identifier after the prefix; an empty remainder or the text
-        /// "Error" is ignored.
+        /// Close and NewJob go through Dispatcher.Invoke, so they run on the UI thread. A
+        /// job-identifier message carries the new identifier after the prefix; an empty remainder
+        /// or the text "Error" is ignored.
         /// </summary>
         private void NamedPipe_PipeMessage(string message)
         {
@@ -505,7 +505,7 @@ namespace EventLogger
                     var jobIdentifier = message.Remove(0, Constants.NP_JOBIDENTIFIER.Length);
                     if(jobIdentifier != "Error")
                     {
-                        NewJob(jobIdentifier);
+                        Application.Current.Dispatcher.Invoke(new Action(() => { NewJob(jobIdentifier); }));
                     }
                 }
             }
@@ -736,12 +736,12 @@ namespace EventLogger
             return bmp;
         }
         /// <summary>
-        /// Runs only outside report-settings mode. The read-only attribute is cleared first because
-        /// File.Delete throws on a read-only file.
+        /// Runs only outside report-settings mode, and once mainData has loaded. The read-only
+        /// attribute is cleared first because File.Delete throws on a read-only file.
         /// </summary>
         private void RemoveTemporarySaveFile()
         {
-            if (string.IsNullOrEmpty(jobReportDestinationSettingsFile))
+            if (mainData != null && string.IsNullOrEmpty(jobReportDestinationSettingsFile))
             {
                 var settingsPath = Path.Combine(mainData.mainDirectoryPath, mainData.LSTempFolder, settingsFilename);
                 if (File.Exists(settingsPath))
@@ -822,9 +822,10 @@ namespace EventLogger
 
         #region New Job
         /// <summary>
-        /// Called on the pipe listener's thread with a new job identifier. It switches only while
-        /// the current job has no stop time, meaning stopJob is still default DateTime, and only
-        /// when channels exist.
+        /// Called on the UI thread, through the pipe listener, with a new job identifier. It
+        /// switches only while the current job has no stop time, meaning stopJob is still default
+        /// DateTime, and only when channels exist. When the switch fails, the index is pointed
+        /// back at the current job in the re-read job list.
         /// </summary>
         private void NewJob(string identifier)
         {
@@ -834,6 +835,7 @@ namespace EventLogger
             if (ldData.channelList.Count == 0) return;
             string connectionString = DB.GetConnectionString(ldData.channelList[0].serverIp, mainData);
             DB _db = new DB(connectionString, mainData);
+            string currentIdentifier = databases[currentDbIndex].jobList[currentJobIndex].identifier;
             if (ReloadDbWithNewJob(ldData, identifier, databases, currentDbIndex, out currentJobIndex))
             {
                 // Channels are relabelled with the new identifier and job name while holding a
@@ -848,6 +850,7 @@ namespace EventLogger
                 }
                 Application.Current.Dispatcher.Invoke(new Action(() => { ReloadEventLogger(); }));
             }
+            else currentJobIndex = databases[currentDbIndex].jobList.FindIndex(x => x.identifier == currentIdentifier);
         }
         /// <summary>
         /// Re-reads the job list from the server of the first channel and looks up the identifier.
@@ -939,20 +942,16 @@ namespace EventLogger
                 if (events.Count > 0 | forceReload)
                 {
                     bool newDataTable = false;
-                    // The timestamp advances to the newest modification seen. An ID no larger than
-                    // eventList.Count is looked up, then replaced or appended; a larger ID is
-                    // appended without a search. For example, with five stored events, ID 3
-                    // replaces its entry and ID 9 is appended.
+                    // The timestamp advances to the newest modification seen. Each ID is looked
+                    // up, then replaced or appended, since IDs may have gaps or exceed
+                    // eventList.Count. For example, with five stored events, a stored ID 9
+                    // replaces its entry and a new ID 10 is appended.
                     foreach (var ev in events)
                     {
                         if (ev.ModificationDateTimeUTC > previousReadEventsTimeStamp) previousReadEventsTimeStamp = ev.ModificationDateTimeUTC;
-                        if(ev.databaseID <= eventList.Count)
-                        {
-                            var index = eventList.FindIndex(x => x.databaseID == ev.databaseID);
-                            if(index != -1) eventList[index] = ev;
-                            else eventList.Add(ev);                                
-                        }
-                        else eventList.Add(ev);
+                        var index = eventList.FindIndex(x => x.databaseID == ev.databaseID);
+                        if(index != -1) eventList[index] = ev;
+                        else eventList.Add(ev);                                
                     }
 
                     // Event IDs are reassigned over the whole merged list, not only over the

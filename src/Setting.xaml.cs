@@ -112,11 +112,12 @@ namespace EventLogger
         }
 
         /// <summary>
-        /// OK writes the Title and Window tabs before closing.
+        /// OK writes the Title, Window and Options tabs before closing.
         /// </summary>
         private void btnOK_Click(object sender, RoutedEventArgs e)
         {   TabTitleAply();
             TabWindowApply();            
+            btnTabOptionsApply_Click(sender, e);
             Close();
         }
         /// <summary>
