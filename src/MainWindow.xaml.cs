@@ -318,12 +318,12 @@ namespace EventLogger
                 string ip = "";
                 string identifier = "";
 
-                char[] demoleg = ";".ToArray();
-                string[] _ar = selectedJob.Split(demoleg);
-                if (_ar.Length == 2)
+                char[] separator = ";".ToArray();
+                string[] parts = selectedJob.Split(separator);
+                if (parts.Length == 2)
                 {
-                    ip = _ar[0];
-                    identifier = _ar[1];
+                    ip = parts[0];
+                    identifier = parts[1];
 
                     string connectionString = DB.CreateConnectionString(ip, mainData.SQLServerName, mainData.SQLAdminName, mainData.SQLAdminPassword);
                     DatabaseType db = new DatabaseType();
@@ -644,7 +644,6 @@ namespace EventLogger
                     }
 
                     List<string> channelNames = new List<string>();    
-                    int numOfUnits = ChannelViewType.GetNumberOfUnits(ldData.channelList);
 
                     StringBuilder sbResult = new StringBuilder();
                     // dgTable.Columns and dataTable.Columns share indices because the grid columns
@@ -833,8 +832,6 @@ namespace EventLogger
             if (databases[currentDbIndex].jobList[currentJobIndex].stopJob != new DateTime()) return; //not a current job
             if (ldData.channelList == null) return;
             if (ldData.channelList.Count == 0) return;
-            string connectionString = DB.GetConnectionString(ldData.channelList[0].serverIp, mainData);
-            DB _db = new DB(connectionString, mainData);
             string currentIdentifier = databases[currentDbIndex].jobList[currentJobIndex].identifier;
             if (ReloadDbWithNewJob(ldData, identifier, databases, currentDbIndex, out currentJobIndex))
             {
@@ -1164,8 +1161,7 @@ namespace EventLogger
                 row[m++] = ev.databaseID;
                 row[m++] = ev.eventID;
                 row[m++] = DateTimeFunction.ConvertToSqlFormat(ev.Datetime);
-                string ddd = ed.ConvertDateTimeFormatDefault(ev.Datetime);
-                row[m++] = ddd;
+                row[m++] = ed.ConvertDateTimeFormatDefault(ev.Datetime);
                 row[m++] = ev.Text;
                 row[m++] = ev.IsReadOnly;
                 if (string.IsNullOrEmpty(ev.SenderName)) row[m++] = "-";
@@ -1233,66 +1229,62 @@ namespace EventLogger
         }
         /// <summary>
         /// Locks the grid to read-only display and refreshes the translated labels. It builds a
-        /// header style (st) and three cell styles: centred (s), left-aligned (s1) and
-        /// right-aligned (s2).
+        /// header style and three cell styles: centred, left-aligned and right-aligned.
         /// </summary>
         private void ChangeDataGridStyle()
         {
-            DataGrid dg = dgTable;
-            dg.CanUserAddRows = false;
-            dg.CanUserDeleteRows = false;
-            dg.CanUserResizeRows = false;
-            dg.CanUserReorderColumns = false;
-            dg.IsReadOnly = true;
-            dg.RowHeaderWidth = 0;
-            dg.RowDetailsVisibilityMode = DataGridRowDetailsVisibilityMode.Collapsed;
+            dgTable.CanUserAddRows = false;
+            dgTable.CanUserDeleteRows = false;
+            dgTable.CanUserResizeRows = false;
+            dgTable.CanUserReorderColumns = false;
+            dgTable.IsReadOnly = true;
+            dgTable.RowHeaderWidth = 0;
+            dgTable.RowDetailsVisibilityMode = DataGridRowDetailsVisibilityMode.Collapsed;
             alarmTranslation = dictionary.Translate("alarm");
             warningTranslation = dictionary.Translate("warning");
             informationTranslation = dictionary.Translate("information");
             activeTranslation = dictionary.Translate("active");
             inactiveTranslation = dictionary.Translate("inactive");
 
-            List<ChannelViewType> allChannels = ldData.channelList;
+            Style headerStyle = new Style(typeof(System.Windows.Controls.Primitives.DataGridColumnHeader));
+            headerStyle.Setters.Add(new Setter(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch));
+            headerStyle.Setters.Add(new Setter(Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Stretch));
+            headerStyle.Setters.Add(new Setter(TextBlock.TextAlignmentProperty, TextAlignment.Center));
+            headerStyle.Setters.Add(new Setter(FontWeightProperty, FontWeights.Bold));
+            headerStyle.Setters.Add(new Setter(Control.PaddingProperty, new Thickness(10)));
+            headerStyle.Setters.Add(new Setter(Control.BorderThicknessProperty, new Thickness(0, 0, 1, 1)));
+            headerStyle.Setters.Add(new Setter(Control.BorderBrushProperty, Brushes.Black));
+            headerStyle.Setters.Add(new Setter(FrameworkElement.MarginProperty, new Thickness(0, 0, -1, 0)));
 
-            Style st = new Style(typeof(System.Windows.Controls.Primitives.DataGridColumnHeader));
-            st.Setters.Add(new Setter(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch));
-            st.Setters.Add(new Setter(Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Stretch));
-            st.Setters.Add(new Setter(TextBlock.TextAlignmentProperty, TextAlignment.Center));
-            st.Setters.Add(new Setter(FontWeightProperty, FontWeights.Bold));
-            st.Setters.Add(new Setter(Control.PaddingProperty, new Thickness(10)));
-            st.Setters.Add(new Setter(Control.BorderThicknessProperty, new Thickness(0, 0, 1, 1)));
-            st.Setters.Add(new Setter(Control.BorderBrushProperty, Brushes.Black));
-            st.Setters.Add(new Setter(FrameworkElement.MarginProperty, new Thickness(0, 0, -1, 0)));
+            Style centerStyle = new Style();
+            centerStyle.Setters.Add(new Setter(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch));
+            centerStyle.Setters.Add(new Setter(Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Center));
+            centerStyle.Setters.Add(new Setter(FrameworkElement.MarginProperty, new Thickness(0, 0, -1, -1)));
 
-            Style s = new Style();
-            s.Setters.Add(new Setter(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch));
-            s.Setters.Add(new Setter(Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Center));
-            s.Setters.Add(new Setter(FrameworkElement.MarginProperty, new Thickness(0, 0, -1, -1)));
-
-            s.Setters.Add(new Setter(TextBlock.TextAlignmentProperty, TextAlignment.Center));
-            s.Setters.Add(new Setter(Control.BorderThicknessProperty, new Thickness(0, 0, 0, 0)));
-            s.Setters.Add(new Setter(FrameworkElement.MinHeightProperty, 20.0));
-            s.Setters.Add(new Setter(TextBlock.PaddingProperty, new Thickness(10)));
+            centerStyle.Setters.Add(new Setter(TextBlock.TextAlignmentProperty, TextAlignment.Center));
+            centerStyle.Setters.Add(new Setter(Control.BorderThicknessProperty, new Thickness(0, 0, 0, 0)));
+            centerStyle.Setters.Add(new Setter(FrameworkElement.MinHeightProperty, 20.0));
+            centerStyle.Setters.Add(new Setter(TextBlock.PaddingProperty, new Thickness(10)));
 
 
-            Style s1 = new Style();
-            s1.Setters.Add(new Setter(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch));
-            s1.Setters.Add(new Setter(Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Left));
-            s1.Setters.Add(new Setter(FrameworkElement.MarginProperty, new Thickness(0, 0, -1, -1)));
-            s1.Setters.Add(new Setter(TextBlock.TextAlignmentProperty, TextAlignment.Left));
-            s1.Setters.Add(new Setter(Control.BorderThicknessProperty, new Thickness(0, 0, 0, 0)));
-            s1.Setters.Add(new Setter(FrameworkElement.MinHeightProperty, 20.0));
-            s1.Setters.Add(new Setter(TextBlock.PaddingProperty, new Thickness(10)));
+            Style leftStyle = new Style();
+            leftStyle.Setters.Add(new Setter(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch));
+            leftStyle.Setters.Add(new Setter(Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Left));
+            leftStyle.Setters.Add(new Setter(FrameworkElement.MarginProperty, new Thickness(0, 0, -1, -1)));
+            leftStyle.Setters.Add(new Setter(TextBlock.TextAlignmentProperty, TextAlignment.Left));
+            leftStyle.Setters.Add(new Setter(Control.BorderThicknessProperty, new Thickness(0, 0, 0, 0)));
+            leftStyle.Setters.Add(new Setter(FrameworkElement.MinHeightProperty, 20.0));
+            leftStyle.Setters.Add(new Setter(TextBlock.PaddingProperty, new Thickness(10)));
 
 
-            Style s2 = new Style();
-            s2.Setters.Add(new Setter(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch));
-            s2.Setters.Add(new Setter(Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Right));
-            s2.Setters.Add(new Setter(FrameworkElement.MarginProperty, new Thickness(0, 0, -1, -1)));
-            s2.Setters.Add(new Setter(TextBlock.TextAlignmentProperty, TextAlignment.Right));
-            s2.Setters.Add(new Setter(Control.BorderThicknessProperty, new Thickness(0, 0, 0, 0)));
-            s2.Setters.Add(new Setter(FrameworkElement.MinHeightProperty, 20.0));
-            s2.Setters.Add(new Setter(TextBlock.PaddingProperty, new Thickness(10)));
+            Style rightStyle = new Style();
+            rightStyle.Setters.Add(new Setter(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch));
+            rightStyle.Setters.Add(new Setter(Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Right));
+            rightStyle.Setters.Add(new Setter(FrameworkElement.MarginProperty, new Thickness(0, 0, -1, -1)));
+            rightStyle.Setters.Add(new Setter(TextBlock.TextAlignmentProperty, TextAlignment.Right));
+            rightStyle.Setters.Add(new Setter(Control.BorderThicknessProperty, new Thickness(0, 0, 0, 0)));
+            rightStyle.Setters.Add(new Setter(FrameworkElement.MinHeightProperty, 20.0));
+            rightStyle.Setters.Add(new Setter(TextBlock.PaddingProperty, new Thickness(10)));
 
 
             // num is reset for each column and incremented by every failed else-if test. By the
@@ -1310,7 +1302,7 @@ namespace EventLogger
                 else if (i == num++)
                 {
                     dgTable.Columns[i].Header = dictionary.Translate("ID");
-                    dgTable.Columns[i].CellStyle = s2;
+                    dgTable.Columns[i].CellStyle = rightStyle;
                     dgTable.Columns[i].MinWidth = 30;
                 }
                 else if (i == num++)
@@ -1321,13 +1313,13 @@ namespace EventLogger
                 {
                     dgTable.Columns[i].Header = dictionary.Translate("Time");
                     dgTable.Columns[i].MinWidth = 120;
-                    dgTable.Columns[i].CellStyle = s2;
+                    dgTable.Columns[i].CellStyle = rightStyle;
                     dgTable.Columns[i].SortDirection = ListSortDirection.Ascending;
                 }
                 else if (i == num++)
                 {
                     dgTable.Columns[i].Header = dictionary.Translate("Event");
-                    dgTable.Columns[i].CellStyle = s1;
+                    dgTable.Columns[i].CellStyle = leftStyle;
                     dgTable.Columns[i].MinWidth = 150;
                 }
                 else if (i == num++)
@@ -1339,7 +1331,7 @@ namespace EventLogger
                     if (cbDetails.IsChecked.GetValueOrDefault())
                     {
                         dgTable.Columns[i].Header = dictionary.Translate("Sender");
-                        dgTable.Columns[i].CellStyle = s;
+                        dgTable.Columns[i].CellStyle = centerStyle;
                         dgTable.Columns[i].MinWidth = 70;
                     }
                     else dgTable.Columns[i].Visibility = Visibility.Collapsed;
@@ -1353,7 +1345,7 @@ namespace EventLogger
                     if (cbDetails.IsChecked.GetValueOrDefault())
                     {
                         dgTable.Columns[i].Header = dictionary.Translate("Type");
-                        dgTable.Columns[i].CellStyle = s;
+                        dgTable.Columns[i].CellStyle = centerStyle;
                         dgTable.Columns[i].MinWidth = 70;
                     }
                     else dgTable.Columns[i].Visibility = Visibility.Collapsed;
@@ -1367,7 +1359,7 @@ namespace EventLogger
                     if (cbDetails.IsChecked.GetValueOrDefault())
                     {
                         dgTable.Columns[i].Header = dictionary.Translate("State");
-                        dgTable.Columns[i].CellStyle = s;
+                        dgTable.Columns[i].CellStyle = centerStyle;
                         dgTable.Columns[i].MinWidth = 70;
                     }
                     else dgTable.Columns[i].Visibility = Visibility.Collapsed;
@@ -1379,9 +1371,9 @@ namespace EventLogger
                     // unit in brackets.
                     if (numOfUnits > 1) dgTable.Columns[i].Header = FindTextShort(ldData.channelList[i - num].unitNameUser) + ": " + ldData.channelList[i - num].channelNameUser + Environment.NewLine + " [" + ldData.channelList[i - num].channelUnitNameUser + "]";
                     else dgTable.Columns[i].Header = ldData.channelList[i - num].channelNameUser + Environment.NewLine + " [" + ldData.channelList[i - num].channelUnitNameUser + "]";
-                    dgTable.Columns[i].CellStyle = s2;
+                    dgTable.Columns[i].CellStyle = rightStyle;
                 }
-                dgTable.Columns[i].HeaderStyle = st;
+                dgTable.Columns[i].HeaderStyle = headerStyle;
             }
         }
 
@@ -1568,7 +1560,6 @@ namespace EventLogger
             if (dgTable.SelectedIndex != -1)
             {
                 DataRowView drw = dgTable.SelectedItem as DataRowView;
-                string rdonly = drw.Row["Readonly"].ToString().ToLower();
                 if (drw.Row["Readonly"].ToString().ToLower() == "true")
                 {
                     string mes = dictionary.Translate("CannotEditOrRemoveReadOnlyEvents");

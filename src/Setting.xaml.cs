@@ -53,7 +53,7 @@ namespace EventLogger
                 tbWindowTitle.CaretIndex = tbWindowTitle.Text.Length;
             }
         }
-        private void TabTitleAply()
+        private void TabTitleApply()
         {
             allSettings.WindowTitle = tbWindowTitle.Text;
             allSettings.showTitle = (bool)cbShowTitle.IsChecked;
@@ -62,7 +62,7 @@ namespace EventLogger
         }
         private void btnTabTitleApply_Click(object sender, RoutedEventArgs e)
         {
-            TabTitleAply();
+            TabTitleApply();
         }
         /// <summary>
         /// Default buttons only reset the controls; nothing is stored until Apply or OK.
@@ -115,7 +115,7 @@ namespace EventLogger
         /// OK writes the Title, Window and Options tabs before closing.
         /// </summary>
         private void btnOK_Click(object sender, RoutedEventArgs e)
-        {   TabTitleAply();
+        {   TabTitleApply();
             TabWindowApply();            
             btnTabOptionsApply_Click(sender, e);
             Close();
