@@ -64,10 +64,10 @@ namespace dct
             var database = databases[jobs[cbJob.SelectedIndex][0]];
             var job = database.jobList[jobs[cbJob.SelectedIndex][1]];
             var db = new DB(DB.GetConnectionString(database.ip, mainData), mainData);
-            job.unitList = db.ReadUnitList(job.identifier, dictionary) ?? new List<unit>();
+            job.unitList = db.ReadUnitList(job.identifier, dictionary) ?? new List<UnitType>();
             foreach (var u in job.unitList)
             {
-                u.channelList = db.ReadChannelList(job.identifier, u.connection, dictionary) ?? new List<channel>();
+                u.channelList = db.ReadChannelList(job.identifier, u.connection, dictionary) ?? new List<ChannelType>();
                 foreach (var ch in u.channelList)
                 {
                     var channel = new ChannelViewType

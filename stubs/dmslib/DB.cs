@@ -10,7 +10,7 @@ using System.Linq;
 
 namespace dmslib
 {
-    public class channel
+    public class ChannelType
     {
         public string name;
         /// <summary>Measurement unit, such as °C.</summary>
@@ -18,28 +18,28 @@ namespace dmslib
         public bool isSelected;
     }
 
-    public class unit
+    public class UnitType
     {
         public string connection;
         public string name;
-        public List<channel> channelList;
+        public List<ChannelType> channelList;
     }
 
-    public class job
+    public class JobType
     {
         public string identifier;
         public string name;
         public DateTime startJob;
         /// <summary>Default DateTime while the job is running.</summary>
         public DateTime stopJob;
-        public List<unit> unitList;
+        public List<UnitType> unitList;
     }
 
     public class DatabaseType
     {
         public string ip;
         public string port;
-        public List<job> jobList = new List<job>();
+        public List<JobType> jobList = new List<JobType>();
     }
 
     public class ServerIpAndPortType
@@ -107,12 +107,12 @@ namespace dmslib
         /// <summary>
         /// jobs.csv: identifier;name;start;stop, times in SQL format, stop empty while the job runs.
         /// </summary>
-        public List<job> ReadJobList()
+        public List<JobType> ReadJobList()
         {
-            var jobs = new List<job>();
+            var jobs = new List<JobType>();
             foreach (var f in ReadLines(Path.Combine(serverFolder, "jobs.csv")))
             {
-                var j = new job { identifier = f[0], name = f[1] };
+                var j = new JobType { identifier = f[0], name = f[1] };
                 if (f.Length > 2) DateTimeFunction.ParseFromSQLFormat(f[2], ref j.startJob);
                 if (f.Length > 3) DateTimeFunction.ParseFromSQLFormat(f[3], ref j.stopJob);
                 jobs.Add(j);
@@ -123,22 +123,22 @@ namespace dmslib
         /// <summary>
         /// units.csv: connection;name. Null when the job has no unit file.
         /// </summary>
-        public List<unit> ReadUnitList(string identifier, LngDictionary dictionary)
+        public List<UnitType> ReadUnitList(string identifier, LngDictionary dictionary)
         {
             string path = Path.Combine(serverFolder, identifier, "units.csv");
             if (!File.Exists(path)) return null;
-            return ReadLines(path).Select(f => new unit { connection = f[0], name = dictionary.Translate(f[1]) }).ToList();
+            return ReadLines(path).Select(f => new UnitType { connection = f[0], name = dictionary.Translate(f[1]) }).ToList();
         }
 
         /// <summary>
         /// channels.csv: unitConnection;channelName;measurementUnit, in the column order of the unit's value file.
         /// Null when the job has no channel file.
         /// </summary>
-        public List<channel> ReadChannelList(string identifier, string unitConnection, LngDictionary dictionary)
+        public List<ChannelType> ReadChannelList(string identifier, string unitConnection, LngDictionary dictionary)
         {
             string path = Path.Combine(serverFolder, identifier, "channels.csv");
             if (!File.Exists(path)) return null;
-            return ReadLines(path).Where(f => f[0] == unitConnection).Select(f => new channel { name = f[1], unitName = f.Length > 2 ? f[2] : "" }).ToList();
+            return ReadLines(path).Where(f => f[0] == unitConnection).Select(f => new ChannelType { name = f[1], unitName = f.Length > 2 ? f[2] : "" }).ToList();
         }
 
         public static void RenameServerAndJobIdInChannelList(List<ChannelViewType> channels, string ip, string sqlServerName, string identifier)
@@ -165,10 +165,10 @@ namespace dmslib
                 var database = new DatabaseType { ip = ip, port = mainData.SQLServerName, jobList = db.ReadJobList() };
                 foreach (var j in database.jobList.Where(j => channels.Exists(c => c.serverIp == ip && c.identifier == j.identifier)))
                 {
-                    j.unitList = db.ReadUnitList(j.identifier, dictionary) ?? new List<unit>();
+                    j.unitList = db.ReadUnitList(j.identifier, dictionary) ?? new List<UnitType>();
                     foreach (var u in j.unitList)
                     {
-                        u.channelList = db.ReadChannelList(j.identifier, u.connection, dictionary) ?? new List<channel>();
+                        u.channelList = db.ReadChannelList(j.identifier, u.connection, dictionary) ?? new List<ChannelType>();
                         foreach (var ch in u.channelList)
                             ch.isSelected = channels.Exists(c => c.serverIp == ip && c.identifier == j.identifier && c.unitConnection == u.connection && c.channelName == ch.name);
                     }
